@@ -310,13 +310,13 @@ namespace MSOL.csharp
                     }
                     if (args[0].ToLower().Equals("getusers"))
                     {
-                        strContent = ExcutePowershellCommands(@"Get-MsolUser -All | Select-Object -Property UserPrincipalName,@{n='Licenses';e={ ($_.Licenses.accountskuid | Select -Expand $_.Licenses.accountskudid) -join "",""}}", args[1], args[2]);
+                        strContent = ExcutePowershellCommands(@"Get-MsolUser -All | Select-Object -Property UserPrincipalName,@{n='Licenses';e={ ($_.Licenses | Select -Expand accountskuid) -join "",""}}", args[1], args[2]);
                     }
                     if (args[0].ToLower().Equals("getall"))
                     {
                         // getall joins the SKU and user queries with the "|||" separator so that
                         // both run in one session under a single connection.
-                        strContent = ExcutePowershellCommands(@"Get-MsolAccountSku | Select-Object -Property SkuPartNumber,ActiveUnits,ConsumedUnits" + @"|||" + @"Get-MsolUser -All | Select-Object -Property UserPrincipalName,@{n='Licenses';e={ ($_.Licenses.accountskuid | Select -Expand $_.Licenses.accountskudid) -join "",""}}", args[1], args[2]);
+                        strContent = ExcutePowershellCommands(@"Get-MsolAccountSku | Select-Object -Property SkuPartNumber,ActiveUnits,ConsumedUnits" + @"|||" + @"Get-MsolUser -All | Select-Object -Property UserPrincipalName,@{n='Licenses';e={ ($_.Licenses | Select -Expand accountskuid) -join "",""}}", args[1], args[2]);
                     }
                     if (args[0].ToLower().Equals("getsku_a"))
                     {
