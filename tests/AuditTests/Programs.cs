@@ -54,13 +54,13 @@ namespace AuditTests
         public static (int ExitCode, string Output) Run(string projectFolder, string name, IDictionary<string, string> settings, params string[] args)
         {
             using var process = Start(projectFolder, name, settings, args);
-            string output = process.StandardOutput.ReadToEnd();
+            var output = process.StandardOutput.ReadToEndAsync();
             if (!process.WaitForExit(120000))
             {
                 process.Kill(true);
                 throw new TimeoutException(name + " did not end");
             }
-            return (process.ExitCode, output);
+            return (process.ExitCode, output.Result);
         }
 
         public static string Msol(IDictionary<string, string> settings, params string[] args)
