@@ -5,7 +5,7 @@
  * listens on 127.0.0.1 only and answers ListLicenseConfigurations, users.get and listForProduct from
  * the "aws" and "google" parts of that data. Google's sign-in in the browser is not rebuilt: at start
  * the tenant's access token is stored for the user "user" in the Google.Apis.Auth data store (under
- * XDG_CONFIG_HOME), as a consent in the browser would have left it.
+ * XDG_DATA_HOME), as a consent in the browser would have left it.
  */
 using System;
 using System.IO;
