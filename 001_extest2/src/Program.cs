@@ -46,7 +46,7 @@ namespace extest2
                     powershell.Commands = command1;
                     Collection<PSObject> exchServerObjColl = powershell.Invoke();
                     String exchPath = Path.GetTempPath() + "Get-ExchangeServer.csv";
-                    var writer = new StreamWriter(exchPath);
+                    using var writer = new StreamWriter(exchPath);
 
                     foreach (PSObject sObj in exchServerObjColl)
                     {
@@ -75,7 +75,7 @@ namespace extest2
                     powershell.Commands = command2;
                     Collection<PSObject> MailbDBObjColl = powershell.Invoke();
                     String MailbDBPath = Path.GetTempPath() + "Get-MailboxDatabase.csv";
-                    var writer2 = new StreamWriter(MailbDBPath);
+                    using var writer2 = new StreamWriter(MailbDBPath);
 
                     foreach (PSObject sObj in MailbDBObjColl)
                     {
@@ -103,7 +103,7 @@ namespace extest2
                     powershell.Commands = command3;
                     Collection<PSObject> MailbStatObjColl = powershell.Invoke();
                     String MailbStatPath = Path.GetTempPath() + "Get-Mailbox.csv";
-                    var writer3 = new StreamWriter(MailbStatPath);
+                    using var writer3 = new StreamWriter(MailbStatPath);
 
                     foreach (PSObject sObj in MailbStatObjColl)
                     {

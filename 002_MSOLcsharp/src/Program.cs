@@ -60,10 +60,10 @@ namespace MSOL.csharp
                     ApplicationName = "Test Directory"
                 });
 
-                // The user record is fetched only to learn the customer ID that ListForProduct
-                // needs to scope the licence query.
-                var aUser = service3.Users.Get(credential.UserId).Execute();
-                var customerUser = aUser;
+                // The signed-in admin's own customer record ("my_customer") is fetched only to learn
+                // the customer ID that ListForProduct needs to scope the licence query.
+                var aCustomer = service3.Customers.Get("my_customer").Execute();
+                var customerUser = aCustomer;
 
                 var service = new LicensingService(new BaseClientService.Initializer()
                 {
@@ -77,29 +77,36 @@ namespace MSOL.csharp
                 for (int i = 0; i < Products.Length; i++)
                 {
                     var licenseAssignmentResource = service.LicenseAssignments;
-                    var productAndSkuListRequest = licenseAssignmentResource.ListForProduct(Products[i], customerUser.CustomerId);
-                    var productAndSkuListResponse = productAndSkuListRequest.Execute();
-                    var productAndSkuList = productAndSkuListResponse;
-                    // A product with no assignments comes back without items and is skipped, so it
-                    // adds no SKU block.
-                    if (productAndSkuList.Items != null)
+                    var productAndSkuListRequest = licenseAssignmentResource.ListForProduct(Products[i], customerUser.Id);
+                    // The assignments come a page at a time; each page's NextPageToken asks for the
+                    // next, and the last page has none.
+                    do
                     {
-                        foreach (var item in productAndSkuList.Items)
+                        var productAndSkuListResponse = productAndSkuListRequest.Execute();
+                        var productAndSkuList = productAndSkuListResponse;
+                        // A product with no assignments comes back without items and is skipped, so it
+                        // adds no SKU block.
+                        if (productAndSkuList.Items != null)
                         {
-                            // Tallies assignments by SkuId across all products, so two items with
-                            // SKU "X", even from different products, give X a count of 2.
-                            if (AllLicenses.ContainsKey(item.SkuId))
+                            foreach (var item in productAndSkuList.Items)
                             {
-                                int number = AllLicenses[item.SkuId];
-                                number++;
-                                AllLicenses[item.SkuId] = number;
-                            }
-                            else
-                            {
-                                AllLicenses.Add(item.SkuId, 1);
+                                // Tallies assignments by SkuId across all products, so two items with
+                                // SKU "X", even from different products, give X a count of 2.
+                                if (AllLicenses.ContainsKey(item.SkuId))
+                                {
+                                    int number = AllLicenses[item.SkuId];
+                                    number++;
+                                    AllLicenses[item.SkuId] = number;
+                                }
+                                else
+                                {
+                                    AllLicenses.Add(item.SkuId, 1);
+                                }
                             }
                         }
+                        productAndSkuListRequest.PageToken = productAndSkuList.NextPageToken;
                     }
+                    while (productAndSkuListRequest.PageToken != null);
                 }
                 foreach (string key in AllLicenses.Keys)
                 {
@@ -130,40 +137,46 @@ namespace MSOL.csharp
                 //get license configurations
                 AmazonLicenseManagerClient client = new AmazonLicenseManagerClient(sKey, sSecret);
 				ListLicenseConfigurationsRequest requestLicenseConfigurations = new ListLicenseConfigurationsRequest();
-				// A single call with a default request, so only the configurations returned in
-				// that one response are reported.
-				ListLicenseConfigurationsResponse responseLicenseConfigurations = client.ListLicenseConfigurations(requestLicenseConfigurations);
+				ListLicenseConfigurationsResponse responseLicenseConfigurations;
 				strOut += "AWS:1" + "\r\n";
-				for (int i = 0; i < responseLicenseConfigurations.LicenseConfigurations.Count; i++)
+				// The configurations come a page at a time; each response's NextToken asks for the
+				// next, and the last response has none.
+				do
 				{
-					LicenseConfiguration ConfigurationMain = responseLicenseConfigurations.LicenseConfigurations[i];
-					for (int j = 0; j < ConfigurationMain.ProductInformationList.Count; j++)
+					responseLicenseConfigurations = client.ListLicenseConfigurations(requestLicenseConfigurations);
+					for (int i = 0; i < responseLicenseConfigurations.LicenseConfigurations.Count; i++)
 					{
-						ProductInformation ConfigurationDetail = ConfigurationMain.ProductInformationList[j];
-						for (int k = 0; k < ConfigurationDetail.ProductInformationFilterList.Count; k++)
+						LicenseConfiguration ConfigurationMain = responseLicenseConfigurations.LicenseConfigurations[i];
+						for (int j = 0; j < ConfigurationMain.ProductInformationList.Count; j++)
 						{
-							// Only filters that use EQUALS on engine edition, application name or
-							// platform name are reported; other comparators and filter names
-							// produce no output.
-							if ((ConfigurationDetail.ProductInformationFilterList[k].ProductInformationFilterComparator == "EQUALS") && ((ConfigurationDetail.ProductInformationFilterList[k].ProductInformationFilterName == "Engine Edition") || (ConfigurationDetail.ProductInformationFilterList[k].ProductInformationFilterName == "Application Name") || (ConfigurationDetail.ProductInformationFilterList[k].ProductInformationFilterName == "Platform Name")))
+							ProductInformation ConfigurationDetail = ConfigurationMain.ProductInformationList[j];
+							for (int k = 0; k < ConfigurationDetail.ProductInformationFilterList.Count; k++)
 							{
-								for (int l = 0; l < ConfigurationDetail.ProductInformationFilterList[k].ProductInformationFilterValue.Count; l++)
+								// Only filters that use EQUALS on engine edition, application name or
+								// platform name are reported; other comparators and filter names
+								// produce no output.
+								if ((ConfigurationDetail.ProductInformationFilterList[k].ProductInformationFilterComparator == "EQUALS") && ((ConfigurationDetail.ProductInformationFilterList[k].ProductInformationFilterName == "Engine Edition") || (ConfigurationDetail.ProductInformationFilterList[k].ProductInformationFilterName == "Application Name") || (ConfigurationDetail.ProductInformationFilterList[k].ProductInformationFilterName == "Platform Name")))
 								{
-									// One block is written per filter value, and the
-									// configuration-level license and consumed counts repeat in
-									// each block, so a filter with values A and B gives two blocks
-									// with the same counts.
-									strOut += "SkuPartNumber:" + ConfigurationDetail.ProductInformationFilterList[k].ProductInformationFilterValue[l] + "\r\n";
-									strOut += "FilterName:" + ConfigurationDetail.ProductInformationFilterList[k].ProductInformationFilterName + "\r\n";
-									strOut += "ConfigurationName:" + ConfigurationMain.Name + "\r\n";
-									strOut += "ResourceType:" + ConfigurationDetail.ResourceType + "\r\n";
-									strOut += "ActiveUnits:" + ConfigurationMain.LicenseCount + "\r\n";
-									strOut += "ConsumedUnits:" + ConfigurationMain.ConsumedLicenses + "\r\n";
+									for (int l = 0; l < ConfigurationDetail.ProductInformationFilterList[k].ProductInformationFilterValue.Count; l++)
+									{
+										// One block is written per filter value, and the
+										// configuration-level license and consumed counts repeat in
+										// each block, so a filter with values A and B gives two blocks
+										// with the same counts.
+										strOut += "SkuPartNumber:" + ConfigurationDetail.ProductInformationFilterList[k].ProductInformationFilterValue[l] + "\r\n";
+										strOut += "FilterName:" + ConfigurationDetail.ProductInformationFilterList[k].ProductInformationFilterName + "\r\n";
+										strOut += "ConfigurationName:" + ConfigurationMain.Name + "\r\n";
+										strOut += "ResourceType:" + ConfigurationDetail.ResourceType + "\r\n";
+										strOut += "ActiveUnits:" + ConfigurationMain.LicenseCount + "\r\n";
+										strOut += "ConsumedUnits:" + ConfigurationMain.ConsumedLicenses + "\r\n";
+									}
 								}
 							}
 						}
 					}
+					requestLicenseConfigurations.NextToken = responseLicenseConfigurations.NextToken;
 				}
+				while (requestLicenseConfigurations.NextToken != null);
 			}
 			catch (Exception ex)
             {
@@ -193,7 +206,7 @@ namespace MSOL.csharp
             try
             {
                 InitialSessionState iss = InitialSessionState.CreateDefault();
-                Runspace runspace = RunspaceFactory.CreateRunspace(iss);
+                using Runspace runspace = RunspaceFactory.CreateRunspace(iss);
                 runspace.Open();
                 Collection<PSObject> PSOutput;
                 // Connect-MsolService is called only when both user and password are non-empty;

@@ -1,6 +1,6 @@
 /*
  * Replacement for the Google.Apis.Admin.Directory.directory_v1 package, which no registry here serves:
- * only the Directory call that MSOLcsharp makes (users.get) and the user field it reads, as a service
+ * only the Directory call that MSOLcsharp makes (customers.get) and the customer field it reads, as a service
  * and a request on Google.Apis, so the credential, the REST call, the JSON and the errors are the
  * library's own. Its root is GOOGLE_APIS_BASE_URI when set, else Google's.
  */
@@ -18,7 +18,7 @@ namespace Google.Apis.Admin.Directory.directory_v1
     {
         public DirectoryService(Initializer initializer) : base(initializer)
         {
-            Users = new UsersResource(this);
+            Customers = new CustomersResource(this);
         }
 
         public override string Name => "admin";
@@ -26,7 +26,7 @@ namespace Google.Apis.Admin.Directory.directory_v1
         public override string BasePath => "";
         public override IList<string> Features => new string[0];
 
-        public virtual UsersResource Users { get; }
+        public virtual CustomersResource Customers { get; }
 
         public class Scope
         {
@@ -35,39 +35,39 @@ namespace Google.Apis.Admin.Directory.directory_v1
         }
     }
 
-    public class UsersResource
+    public class CustomersResource
     {
         readonly IClientService service;
 
-        public UsersResource(IClientService service)
+        public CustomersResource(IClientService service)
         {
             this.service = service;
         }
 
-        public virtual GetRequest Get(string userKey)
+        public virtual GetRequest Get(string customerKey)
         {
-            return new GetRequest(service, userKey);
+            return new GetRequest(service, customerKey);
         }
 
-        public class GetRequest : ClientServiceRequest<User>
+        public class GetRequest : ClientServiceRequest<Customer>
         {
-            public GetRequest(IClientService service, string userKey) : base(service)
+            public GetRequest(IClientService service, string customerKey) : base(service)
             {
-                UserKey = userKey;
+                CustomerKey = customerKey;
                 InitParameters();
             }
 
-            [RequestParameter("userKey", RequestParameterType.Path)]
-            public virtual string UserKey { get; private set; }
+            [RequestParameter("customerKey", RequestParameterType.Path)]
+            public virtual string CustomerKey { get; private set; }
 
             public override string MethodName => "get";
             public override string HttpMethod => "GET";
-            public override string RestPath => "admin/directory/v1/users/{userKey}";
+            public override string RestPath => "admin/directory/v1/customers/{customerKey}";
 
             protected override void InitParameters()
             {
                 base.InitParameters();
-                RequestParameters.Add("userKey", new Parameter { Name = "userKey", IsRequired = true, ParameterType = "path" });
+                RequestParameters.Add("customerKey", new Parameter { Name = "customerKey", IsRequired = true, ParameterType = "path" });
             }
         }
     }
@@ -75,9 +75,9 @@ namespace Google.Apis.Admin.Directory.directory_v1
 
 namespace Google.Apis.Admin.Directory.directory_v1.Data
 {
-    public class User : IDirectResponseSchema
+    public class Customer : IDirectResponseSchema
     {
-        public virtual string CustomerId { get; set; }
+        public virtual string Id { get; set; }
         public virtual string ETag { get; set; }
     }
 }

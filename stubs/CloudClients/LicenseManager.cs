@@ -7,8 +7,8 @@
  */
 using System.Collections.Generic;
 using System.Net;
-using System.Text;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 using Amazon.Runtime;
 using Amazon.Runtime.Credentials.Internal;
 using Amazon.Runtime.Endpoints;
@@ -71,7 +71,7 @@ namespace Amazon.LicenseManager
         }
     }
 
-    /// <summary>Writes a call as the service's JSON 1.1 POST with its X-Amz-Target header.</summary>
+    /// <summary>Writes a call as the service's JSON 1.1 POST with its X-Amz-Target header; the request's set members are the body.</summary>
     class JsonCallMarshaller : IMarshaller<IRequest, AmazonWebServiceRequest>
     {
         readonly string operation;
@@ -88,7 +88,7 @@ namespace Amazon.LicenseManager
             request.ResourcePath = "/";
             request.Headers["X-Amz-Target"] = "AWSLicenseManager." + operation;
             request.Headers["Content-Type"] = "application/x-amz-json-1.1";
-            request.Content = Encoding.UTF8.GetBytes("{}");
+            request.Content = JsonSerializer.SerializeToUtf8Bytes(input, input.GetType(), new JsonSerializerOptions { DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull });
             return request;
         }
     }
@@ -114,11 +114,13 @@ namespace Amazon.LicenseManager.Model
 {
     public class ListLicenseConfigurationsRequest : AmazonWebServiceRequest
     {
+        public string NextToken { get; set; }
     }
 
     public class ListLicenseConfigurationsResponse : AmazonWebServiceResponse
     {
         public List<LicenseConfiguration> LicenseConfigurations { get; set; } = new List<LicenseConfiguration>();
+        public string NextToken { get; set; }
     }
 
     public class LicenseConfiguration

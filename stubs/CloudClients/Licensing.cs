@@ -63,6 +63,9 @@ namespace Google.Apis.Licensing.v1
             [RequestParameter("customerId", RequestParameterType.Query)]
             public virtual string CustomerId { get; private set; }
 
+            [RequestParameter("pageToken", RequestParameterType.Query)]
+            public virtual string PageToken { get; set; }
+
             public override string MethodName => "listForProduct";
             public override string HttpMethod => "GET";
             public override string RestPath => "apps/licensing/v1/product/{productId}/users";
@@ -72,6 +75,7 @@ namespace Google.Apis.Licensing.v1
                 base.InitParameters();
                 RequestParameters.Add("productId", new Parameter { Name = "productId", IsRequired = true, ParameterType = "path" });
                 RequestParameters.Add("customerId", new Parameter { Name = "customerId", IsRequired = true, ParameterType = "query" });
+                RequestParameters.Add("pageToken", new Parameter { Name = "pageToken", IsRequired = false, ParameterType = "query" });
             }
         }
     }
@@ -82,6 +86,7 @@ namespace Google.Apis.Licensing.v1.Data
     public class LicenseAssignmentList : IDirectResponseSchema
     {
         public virtual IList<LicenseAssignment> Items { get; set; }
+        public virtual string NextPageToken { get; set; }
         public virtual string ETag { get; set; }
     }
 

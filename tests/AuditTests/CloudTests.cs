@@ -49,6 +49,7 @@ namespace AuditTests
             this.standIn = standIn;
         }
 
+        /// <summary>The stand-in answers two configurations a page, so the Windows Server block comes from the second.</summary>
         [Fact]
         public void GetskuAWritesABlockPerValueOfAnEqualsFilterWithAnAllowedName()
         {
@@ -67,6 +68,7 @@ namespace AuditTests
             Assert.Equal("$$The security token included in the request is invalid.", Programs.Msol(standIn.Settings, "getsku_a", "AKIAUNKNOWN000000000", "secret"));
         }
 
+        /// <summary>Found through "my_customer"; Google-Apps' third assignment (1010020028) comes on a second page.</summary>
         [Fact]
         public void GetskuGTalliesEachSkuAcrossTheProducts()
         {
