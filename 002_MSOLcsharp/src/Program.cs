@@ -1,6 +1,6 @@
 /*
  * Gathers licence data from one of three sources, picked by the first command-line argument, and
- * delivers it as one block of text. Main sends Microsoft requests to ExcutePowershellCommands,
+ * delivers it as one block of text. Main sends Microsoft requests to ExecutePowershellCommands,
  * which runs MSOnline cmdlets in a PowerShell runspace, Amazon requests to GetSkuAmazon and the
  * Google request to GetSkuGoogle. Every source returns text that starts with "$" and continues
  * with "Name:Value" lines ending in CRLF. Failures are reported inside that text as a further "$"
@@ -191,7 +191,7 @@ namespace MSOL.csharp
         /// exception is appended as "$" plus its text, so a caller can find failures after any
         /// output already gathered.
         /// </summary>
-        private static string ExcutePowershellCommands(string strCommandText, string sUser, string sPassword)
+        private static string ExecutePowershellCommands(string strCommandText, string sUser, string sPassword)
         {
             string strContent = "$";
             // When this fixed file exists, its text is returned as is and no PowerShell runs at
@@ -319,17 +319,17 @@ namespace MSOL.csharp
                     // as the bare "$".
                     if (args[0].ToLower().Equals("getsku"))
                     {
-                        strContent = ExcutePowershellCommands(@"Get-MsolAccountSku | Select-Object -Property SkuPartNumber,ActiveUnits,ConsumedUnits", args[1], args[2]);
+                        strContent = ExecutePowershellCommands(@"Get-MsolAccountSku | Select-Object -Property SkuPartNumber,ActiveUnits,ConsumedUnits", args[1], args[2]);
                     }
                     if (args[0].ToLower().Equals("getusers"))
                     {
-                        strContent = ExcutePowershellCommands(@"Get-MsolUser -All | Select-Object -Property UserPrincipalName,@{n='Licenses';e={ ($_.Licenses | Select -Expand accountskuid) -join "",""}}", args[1], args[2]);
+                        strContent = ExecutePowershellCommands(@"Get-MsolUser -All | Select-Object -Property UserPrincipalName,@{n='Licenses';e={ ($_.Licenses | Select -Expand accountskuid) -join "",""}}", args[1], args[2]);
                     }
                     if (args[0].ToLower().Equals("getall"))
                     {
                         // getall joins the SKU and user queries with the "|||" separator so that
                         // both run in one session under a single connection.
-                        strContent = ExcutePowershellCommands(@"Get-MsolAccountSku | Select-Object -Property SkuPartNumber,ActiveUnits,ConsumedUnits" + @"|||" + @"Get-MsolUser -All | Select-Object -Property UserPrincipalName,@{n='Licenses';e={ ($_.Licenses | Select -Expand accountskuid) -join "",""}}", args[1], args[2]);
+                        strContent = ExecutePowershellCommands(@"Get-MsolAccountSku | Select-Object -Property SkuPartNumber,ActiveUnits,ConsumedUnits" + @"|||" + @"Get-MsolUser -All | Select-Object -Property UserPrincipalName,@{n='Licenses';e={ ($_.Licenses | Select -Expand accountskuid) -join "",""}}", args[1], args[2]);
                     }
                     if (args[0].ToLower().Equals("getsku_a"))
                     {
