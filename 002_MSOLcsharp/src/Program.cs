@@ -45,7 +45,7 @@ namespace MSOL.csharp
                 UserCredential credential;
 
                 // Blocks on the interactive OAuth flow; the scopes cover licence listing plus
-                // read-only directory access, which the user lookup below needs.
+                // read-only directory access, which the customer lookup below needs.
                 credential = GoogleWebAuthorizationBroker.AuthorizeAsync(new ClientSecrets
                 {
                     ClientId = "YOUR_CLIENT_ID.apps.googleusercontent.com",
@@ -54,7 +54,7 @@ namespace MSOL.csharp
                 credential.GetAccessTokenForRequestAsync();
 
                 // Create the Directory Service.
-                var service3 = new DirectoryService(new BaseClientService.Initializer()
+                var directoryService = new DirectoryService(new BaseClientService.Initializer()
                 {
                     HttpClientInitializer = credential,
                     ApplicationName = "Test Directory"
@@ -62,10 +62,9 @@ namespace MSOL.csharp
 
                 // The signed-in admin's own customer record ("my_customer") is fetched only to learn
                 // the customer ID that ListForProduct needs to scope the licence query.
-                var aCustomer = service3.Customers.Get("my_customer").Execute();
-                var customerUser = aCustomer;
+                var customer = directoryService.Customers.Get("my_customer").Execute();
 
-                var service = new LicensingService(new BaseClientService.Initializer()
+                var licensingService = new LicensingService(new BaseClientService.Initializer()
                 {
                     HttpClientInitializer = credential,
                     ApplicationName = "Test Licensing",
@@ -76,8 +75,8 @@ namespace MSOL.csharp
                 strOut += "Google:1" + "\r\n";
                 for (int i = 0; i < Products.Length; i++)
                 {
-                    var licenseAssignmentResource = service.LicenseAssignments;
-                    var productAndSkuListRequest = licenseAssignmentResource.ListForProduct(Products[i], customerUser.Id);
+                    var licenseAssignmentResource = licensingService.LicenseAssignments;
+                    var productAndSkuListRequest = licenseAssignmentResource.ListForProduct(Products[i], customer.Id);
                     // The assignments come a page at a time; each page's NextPageToken asks for the
                     // next, and the last page has none.
                     do
