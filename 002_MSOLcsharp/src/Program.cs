@@ -81,8 +81,7 @@ namespace MSOL.csharp
                     // next, and the last page has none.
                     do
                     {
-                        var productAndSkuListResponse = productAndSkuListRequest.Execute();
-                        var productAndSkuList = productAndSkuListResponse;
+                        var productAndSkuList = productAndSkuListRequest.Execute();
                         // A product with no assignments comes back without items and is skipped, so it
                         // adds no SKU block.
                         if (productAndSkuList.Items != null)
@@ -93,9 +92,7 @@ namespace MSOL.csharp
                                 // SKU "X", even from different products, give X a count of 2.
                                 if (AllLicenses.ContainsKey(item.SkuId))
                                 {
-                                    int number = AllLicenses[item.SkuId];
-                                    number++;
-                                    AllLicenses[item.SkuId] = number;
+                                    AllLicenses[item.SkuId]++;
                                 }
                                 else
                                 {
@@ -118,7 +115,7 @@ namespace MSOL.csharp
             }
             catch (Exception ex)
             {
-                strOut = "$" + "$" + ex.Message;
+                strOut = "$$" + ex.Message;
             }
             return strOut;
         }
